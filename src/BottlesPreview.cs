@@ -82,19 +82,21 @@ namespace OpenCellar.CustomPreview2
 								if ( m_wineImage.Width > m_wineImage.Height )
 								{
 									// Scale so the longer side becomes 60 and keep the aspect
-									// ratio; a 120x80 label becomes 60x40. The bitmap replaced
-									// here is not disposed.
+									// ratio; a 120x80 label becomes 60x40.
 									Bitmap btm = new Bitmap( m_wineImage, 60, (int)( 60.0f*m_wineImage.Height/m_wineImage.Width ) );
+									m_wineImage.Dispose();
 									m_wineImage = btm;
 								}
 								else if ( m_wineImage.Width < m_wineImage.Height )
 								{
 									Bitmap btm = new Bitmap( m_wineImage, (int)( 60.0f*m_wineImage.Width/m_wineImage.Height ), 60 );
+									m_wineImage.Dispose();
 									m_wineImage = btm;
 								}
 								else
 								{
 									Bitmap btm = new Bitmap( m_wineImage, 60, 60 );
+									m_wineImage.Dispose();
 									m_wineImage = btm;
 								}
 							}
@@ -156,10 +158,6 @@ namespace OpenCellar.CustomPreview2
 
 		private void DrawInfos( Graphics g, Rectangle bounds )
 		{
-			// The bounds shrink again here, so the separator and title band end one pixel short of
-			// the outer border.
-			bounds.Width -= 1;
-			bounds.Height -= 1;
 			Rectangle rect = new Rectangle( new Point( bounds.X, bounds.Y ), 
 				new Size( bounds.Width, 32 ) );
 

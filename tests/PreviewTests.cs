@@ -60,6 +60,8 @@ public class PreviewTests
 		foreach ( Point p in new[] { new Point( 229, 60 ), new Point( 100, 111 ), new Point( 0, 60 ), new Point( 10, 60 ), new Point( 70, 60 ), new Point( 40, 95 ), new Point( 150, 32 ) } )
 			Assert.True( Near( card.GetPixel( p.X, p.Y ), Color.Black ), p.ToString() );
 		Assert.True( Near( card.GetPixel( 150, 60 ), Background ) );
+		for ( int y = 1; y < 32; y++ )
+			Assert.Equal( card.GetPixel( 200, y ), card.GetPixel( 228, y ) );
 	}
 
 	[Theory]
