@@ -8,8 +8,6 @@ using Xunit;
 
 public class PreviewTests
 {
-	static readonly Color Background = Color.FromArgb( 245, 245, 245 );
-
 	// Draws the wine's first rack slot as the host does, adding one slot when it has none.
 	static Bitmap Render( Wine wine, BottlesPreview preview = null )
 	{
@@ -59,7 +57,7 @@ public class PreviewTests
 		Bitmap card = Render( new Wine(), preview );
 		foreach ( Point p in new[] { new Point( 229, 60 ), new Point( 100, 111 ), new Point( 0, 60 ), new Point( 10, 60 ), new Point( 70, 60 ), new Point( 40, 95 ), new Point( 150, 32 ) } )
 			Assert.True( Near( card.GetPixel( p.X, p.Y ), Color.Black ), p.ToString() );
-		Assert.True( Near( card.GetPixel( 150, 60 ), Background ) );
+		Assert.True( Near( card.GetPixel( 150, 60 ), Color.WhiteSmoke ) );
 		for ( int y = 1; y < 32; y++ )
 			Assert.Equal( card.GetPixel( 200, y ), card.GetPixel( 228, y ) );
 	}
@@ -123,6 +121,6 @@ public class PreviewTests
 		wine.ImageData = Picture( 60, 60, Color.Lime );
 		Assert.True( Near( Render( wine, preview ).GetPixel( 40, 65 ), Color.Blue ) );
 		Assert.True( Near( Render( new Wine { ImageData = wine.ImageData }, preview ).GetPixel( 40, 65 ), Color.Lime ) );
-		Assert.True( Near( Render( new Wine { ImageData = new byte[] { 1, 2, 3 } }, preview ).GetPixel( 40, 65 ), Background ) );
+		Assert.True( Near( Render( new Wine { ImageData = new byte[] { 1, 2, 3 } }, preview ).GetPixel( 40, 65 ), Color.WhiteSmoke ) );
 	}
 }
